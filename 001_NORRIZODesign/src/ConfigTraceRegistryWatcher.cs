@@ -193,9 +193,9 @@ namespace NORRIZO.Design
         {
             try
             {
-                // An empty machine name opens the hive on the local machine.
-                RegistryKey rootKey = RegistryKey.OpenRemoteBaseKey(regHive, String.Empty);
-                rootKey.CreateSubKey(regKeyPath, RegistryKeyPermissionCheck.ReadSubTree);
+                // The default view opens the hive on the local machine.
+                RegistryKey rootKey = RegistryKey.OpenBaseKey(regHive, RegistryView.Default);
+                rootKey.CreateSubKey(regKeyPath, RegistryKeyPermissionCheck.ReadSubTree).Close();
             }
             catch (Exception e)
             {

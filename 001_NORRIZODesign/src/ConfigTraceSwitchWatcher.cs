@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading; 
 using System.Diagnostics; 
+using System.Text.RegularExpressions;
 
 namespace NORRIZO.Design
 {
@@ -26,12 +27,12 @@ namespace NORRIZO.Design
         /// </summary>
         public ConfigTraceSwitchWatcher()
         {
-            // The path is uppercased here, and the comparison in watcher_Changed ignores case, so
-            // the casing of e.FullPath does not matter.
-            this.appConfigFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile.ToUpper(); 
+            // The path keeps its casing, as the folder must exist to be watched; the comparison in
+            // watcher_Changed ignores case, so the casing of e.FullPath does not matter.
+            this.appConfigFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile; 
             // Removes the host-process suffix so the watched name matches the real application
             // configuration file.
-            this.appConfigFile = this.appConfigFile.Replace(".VSHOST", ""); 
+            this.appConfigFile = Regex.Replace(this.appConfigFile, @"\.VSHOST", "", RegexOptions.IgnoreCase); 
             this.Initialize();
         }
         

@@ -227,14 +227,14 @@ namespace NORRIZO.Design
         private void UpdateLoggingOptions(RegistryHive hive)
         {
             bool logLevelUpdate = false;
-            string textFile = string.Empty;
+            string textFile = null;
             int newLevel = 0;
 
             try
             {
                 // The root key is opened even when the settings subkey is missing; only the
                 // subkey's presence switches to registry-only mode.
-                RegistryKey rootKey = RegistryKey.OpenRemoteBaseKey(hive, String.Empty);
+                RegistryKey rootKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default);
 
                 // Check for valid openings of specified hive. 
                 if (rootKey != null)
