@@ -276,6 +276,12 @@ namespace NORRIZO.Design
 
                         if (textFile != null)
                         {
+                            // The old listener is closed first, so that its file is free for a new one.
+                            if (traceSource.Listeners[textWriterName] != null)
+                            {
+                                traceSource.Listeners[textWriterName].Close();
+                            }
+
                             // An empty TextFile value removes the file listener; a missing value
                             // leaves it as it is.
                             if (textFile == string.Empty)
