@@ -16,8 +16,6 @@ namespace MyMediaProject.RecommenderSystem.Core
     public class Module
     {
         public int ModuleId { get; set; }
-        public string Name { get; set; }
-        public string Organization { get; set; }
     }
 
     public class ItemTitle
@@ -64,7 +62,7 @@ namespace DatabaseInterface
                 catalog.Root.Add(module);
                 Save();
             }
-            return new Module { ModuleId = (int)module.Attribute("id"), Name = name, Organization = organization };
+            return new Module { ModuleId = (int)module.Attribute("id") };
         }
 
         public List<int> getItems()
