@@ -89,13 +89,13 @@ namespace DatabaseInterface
                 .Where(item => Mark(item, moduleId) == null)
                 .Where(item => dependencyId == -1
                     ? (DateTime)item.Attribute("added") >= since
-                    : Mark(item, dependencyId) != null && (DateTime)Mark(item, dependencyId).Attribute("at") >= since)
+                    : (DateTime?)Mark(item, dependencyId)?.Attribute("at") >= since)
                 .Select(Id).ToList();
         }
 
         public CatalogItem getItem(int id)
         {
-            XElement item = Items().First(i => Id(i) == id);
+            XElement item = Item(id);
             var titles = new EntitySet<ItemTitle>();
             titles.AddRange(item.Elements("title").Select(t => new ItemTitle { Title = t.Value }));
             var descriptions = new EntitySet<ItemDescription>();
@@ -105,7 +105,7 @@ namespace DatabaseInterface
 
         public void addKeyword(int itemId, string keyword, Module module)
         {
-            Items().First(i => Id(i) == itemId).Add(new XElement("keyword", new XAttribute("module", module.ModuleId), keyword));
+            Item(itemId).Add(new XElement("keyword", new XAttribute("module", module.ModuleId), keyword));
             Save();
         }
 
@@ -114,7 +114,7 @@ namespace DatabaseInterface
         /// </summary>
         public void markEnriched(int itemId, Module module)
         {
-            XElement item = Items().First(i => Id(i) == itemId);
+            XElement item = Item(itemId);
             XElement mark = Mark(item, module.ModuleId);
             if (mark == null)
             {
@@ -128,6 +128,11 @@ namespace DatabaseInterface
         private IEnumerable<XElement> Items()
         {
             return catalog.Root.Elements("item");
+        }
+
+        private XElement Item(int id)
+        {
+            return Items().First(i => Id(i) == id);
         }
 
         private static int Id(XElement item)
