@@ -53,13 +53,15 @@ namespace Tests
         }
 
         [Fact]
-        public void SinceInAnotherFormatProcessesNothing()
+        public void SinceInAnotherFormatOrAMissingConfigurationIsReportedAndProcessesNothing()
         {
             string output = Run("<since>01/03/2026</since>");
 
             Assert.Contains("use yyyy-MM-dd HH:mm", output);
             Assert.Empty(Done(output));
             Assert.Empty(XDocument.Load(Catalog).Descendants("enriched"));
+
+            Assert.Contains("The following error occured: Could not find file", Main(Path.Combine(Folder, "missing-config.xml")));
         }
 
         private static string[] Done(string output)
@@ -69,12 +71,17 @@ namespace Tests
 
         private static string Run(string selection)
         {
-            // KeywordExtractor leaves its configuration file open, so each run gets a file of its own.
-            string config = Path.Combine(Folder, "test-config-" + Guid.NewGuid().ToString("N") + ".xml");
+            // Each run writes the same file again, which fails while a run before has it open.
+            string config = Path.Combine(Folder, "test-config.xml");
             File.WriteAllText(config, "<configuration><name>KeywordExtractor</name><organization>minoto</organization>"
                 + "<descriptor>" + Path.Combine(Folder, "descriptor.xml") + "</descriptor>"
                 + "<annotation><type>Name</type></annotation><annotation><type>Year</type><field>year</field></annotation>"
                 + selection + "</configuration>");
+            return Main(config);
+        }
+
+        private static string Main(string config)
+        {
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);

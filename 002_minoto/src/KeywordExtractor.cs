@@ -40,6 +40,8 @@ namespace minoto
 			
 			Boolean isDependency = false;
 			AnnotationType currAnnotationType = null;
+			// The reader is closed when the loop ends or throws.
+			using(reader)
 			while(reader.Read()){
 				if((reader.NodeType == XmlNodeType.Element) && (reader.Name.Equals("name"))){
 					if(isDependency){
@@ -227,8 +229,8 @@ namespace minoto
 			}catch(XmlException){
 				Console.WriteLine("Can't find configuration file, you can use the standard config.xml in the base directory");
 				return;
-			}catch(Exception){
-	
+			}catch(Exception e){
+				Console.WriteLine("The following error occured: "+e.Message);
 				return;
 			}
 			
