@@ -119,15 +119,16 @@ namespace NORRIZO.Design
         {
             lock (ActiveLoggers)
             {
-                // After removal, a later GetInstance with the same name builds a new instance,
-                // which subscribes to UnhandledException a second time.
+                // After removal, a later GetInstance with the same name builds a new instance.
                 ActiveLoggers.Remove(name);
             }
+
+            AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
             String sessionStatus = String.Format("Closing logging session: Name:\"{2}\", Time:{0}, Dll:{1}", DateTime.Now, Assembly.GetEntryAssembly(), this.name);
             this.traceSource.TraceData(TraceEventType.Critical, 0, sessionStatus);
 
-            // The configuration file watcher is not closed here.
+            StopAppConfigurationWatcher();
             this.registryWatcher.Uninitialize(); 
         }
 
