@@ -196,6 +196,7 @@ namespace NORRIZO.Design
                 // The default view opens the hive on the local machine.
                 RegistryKey rootKey = RegistryKey.OpenBaseKey(regHive, RegistryView.Default);
                 rootKey.CreateSubKey(regKeyPath, RegistryKeyPermissionCheck.ReadSubTree).Close();
+                rootKey.Close();
             }
             catch (Exception e)
             {

@@ -230,6 +230,7 @@ namespace NORRIZO.Design
             bool logLevelUpdate = false;
             string textFile = null;
             int newLevel = 0;
+            RegistryKey perfKey = null;
 
             try
             {
@@ -243,7 +244,8 @@ namespace NORRIZO.Design
                     registryHiveSet = true;
                     accessibleHive = hive;
 
-                    RegistryKey perfKey = rootKey.OpenSubKey(RegistrySettingsKey);
+                    perfKey = rootKey.OpenSubKey(RegistrySettingsKey);
+                    rootKey.Close();
 
                     // Logging options are set in the registry. 
                     if (perfKey != null)
@@ -311,6 +313,11 @@ namespace NORRIZO.Design
             }
             catch (Exception)
             {
+                if (perfKey != null)
+                {
+                    perfKey.Close();
+                }
+
                 // If there was another reason that we couldn't open the registry hive, report that error. 
                 if (hive == RegistryHive.CurrentUser)
                 {
