@@ -76,7 +76,7 @@ namespace NORRIZO.Design
             // watcher_Changed must filter by name.
             string directory = Path.GetDirectoryName(this.appConfigFile); 
             this.watcher = new FileSystemWatcher(directory);
-            this.watcher.NotifyFilter = NotifyFilters.LastWrite;
+            this.watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
             this.watcher.Changed += new FileSystemEventHandler(watcher_Changed);
             this.watcher.Deleted += new FileSystemEventHandler(watcher_Changed);
             // Deleted and Created are also routed here so that replacing the file, not only
