@@ -31,7 +31,7 @@ namespace NORRIZO.Design
         /// Computed once when the class is first used, from the entry assembly, not from the
         /// assembly that calls Contract.
         /// </summary>
-        private static bool ShowAsserts = IsExecutingAssemlyDebug ();
+        private static bool ShowAsserts = IsEntryAssemblyDebug ();
 
         /// <summary>
         /// Assertion that asserts or throws an exception depending on the build flavor and the ExceptionPolicy
@@ -293,10 +293,10 @@ namespace NORRIZO.Design
 
 
         /// <summary>
-        /// Determines if the calling assembly is compiled for Debug or Release. 
+        /// Determines if the entry assembly is compiled for Debug or Release. 
         /// </summary>
         /// <returns>True for Debug and False for Release</returns>
-        private static bool IsExecutingAssemlyDebug()
+        private static bool IsEntryAssemblyDebug()
         {
             object[] objAttribs = null;
             // GetEntryAssembly returns null when the code is hosted from unmanaged code, and then
