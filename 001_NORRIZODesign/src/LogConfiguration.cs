@@ -9,7 +9,7 @@ using System.Security;
 namespace NORRIZO.Design
 {
     /// <summary>
-    /// Encapsulates System.Diagnotscs logging configuration. Configurations are grouped via name, for example, 
+    /// Encapsulates System.Diagnostics logging configuration. Configurations are grouped via name, for example, 
     /// two LogConfiguration objects with the same name will have the same writers, switches and trace sources.
     /// Only one LogConfiguration object will be initialized per distinct name, the extra references to an existing, 
     /// distinctly named object will be returned instead of current a new one being created. 
